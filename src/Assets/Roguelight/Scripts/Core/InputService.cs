@@ -1,0 +1,4 @@
+namespace Valtanex
+{
+    public enum InputContext { Exploration, UI, Combat }
+}

@@ -1,0 +1,4 @@
+namespace KrutoiPovorot
+{
+    public enum RaceState { Menu, Countdown, Racing, Paused, Finished }
+}
