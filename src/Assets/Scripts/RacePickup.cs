@@ -22,6 +22,6 @@ namespace KrutoiPovorot
     {
         public RaceGame game; public bool turnLeft; public float window=.8f; public float steeringThreshold=.2f; private bool evaluating; private float elapsed; private float correct; private int usedAttempt=-1;
         private void OnTriggerEnter(Collider other){ if(!game||!game.checkTurnWindows||game.State!=RaceState.Racing||usedAttempt==game.Attempt||other.GetComponentInParent<AutoDriveCar>()!=game.car)return; usedAttempt=game.Attempt; evaluating=true; elapsed=correct=0; }
-        private void Update(){ if(!evaluating||!game)return; if(usedAttempt!=game.Attempt||game.State==RaceState.Ready||game.State==RaceState.Finished){evaluating=false;return;} if(game.State!=RaceState.Racing)return; if(!game.car.IsGrounded){evaluating=false;return;} elapsed+=Time.deltaTime; float s=game.car.Steering; if(turnLeft?s<-steeringThreshold:s>steeringThreshold)correct+=Time.deltaTime; if(elapsed<window)return; evaluating=false; if(correct<elapsed*.5f)game.RegisterError("Неверное руление в повороте"); }
+        private void Update(){ if(!evaluating||!game)return; if(usedAttempt!=game.Attempt||game.State==RaceState.Countdown||game.State==RaceState.Finished){evaluating=false;return;} if(game.State!=RaceState.Racing)return; if(!game.car.IsGrounded){evaluating=false;return;} elapsed+=Time.deltaTime; float s=game.car.Steering; if(turnLeft?s<-steeringThreshold:s>steeringThreshold)correct+=Time.deltaTime; if(elapsed<window)return; evaluating=false; if(correct<elapsed*.5f)game.RegisterError("Неверное руление в повороте"); }
     }
 }

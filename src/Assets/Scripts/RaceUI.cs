@@ -156,7 +156,7 @@ namespace KrutoiPovorot
             AddSlider("МУЗЫКА", 200, game.save.music, 0, v => game.save.music = v);
             AddSlider("ЭФФЕКТЫ", 70, game.save.sfx, 1, v => game.save.sfx = v);
             AddSlider("ОКРУЖЕНИЕ", -60, game.save.ambience, 2, v => game.save.ambience = v);
-            var hints = Button(settings.transform, "ПОДСКАЗКИ ПОВОРОТОВ", 0, -180, 800, 75);
+            var hints = Button(settings.transform, "ПОДСКАЗКИ ПОВОРОТОВ", 0, -180, 800, 75, null);
             var hintsText = hints.GetComponentInChildren<TMP_Text>();
             hintsText.text = "ПОДСКАЗКИ: " + (game.save.hints ? "ВКЛ" : "ВЫКЛ");
             hints.onClick.AddListener(() => { game.save.hints=!game.save.hints; hintsText.text="ПОДСКАЗКИ: "+(game.save.hints?"ВКЛ":"ВЫКЛ"); });

@@ -167,7 +167,7 @@ namespace Valtanex
                 hp = Mathf.RoundToInt(hp * zone.enemyHpMultiplier);
 
             int dmg = mem != null && mem.battleDamage > 0 ? mem.battleDamage : enemyBaseDamage;
-            EnemyPattern pattern = mem != null ? mem.pattern : EnemyPattern.Balanced;
+            EnemyPattern pattern = mem != null ? mem.pattern : EnemyPattern.Straight;
             _brain = new EnemyBrain(pattern, dmg);
 
             _resolver = new CombatResolver(profile.CurrentHp, profile.MaxHp, hp, hp);

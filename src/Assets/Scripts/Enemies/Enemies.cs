@@ -14,11 +14,4 @@ namespace Valtanex
     }
 
     public enum EnemyPattern { Straight, Heavy, Boss }
-
-    public struct EnemyIntent
-    {
-        public int Damage;
-        public bool IsCharge;
-        public string Text;
-    }
 }

@@ -36,7 +36,7 @@ namespace Valtanex
                     return Heavy();
                 case EnemyPattern.Boss:
                     return Boss();
-                case EnemyPattern.Normal:
+                case EnemyPattern.Straight:
                 default:
                     return new EnemyIntent { Damage = _baseDamage, IsCharge = false, Text = $"Атака: {_baseDamage}" };
             }
