@@ -29,6 +29,7 @@ namespace UnityEngine
 
         internal static void Added(Component c)
         {
+            Physics.Register(c);
             if (!(c is MonoBehaviour mb)) return;
             mb.sequence = ++_sequence;
             int order = Order(mb.GetType()), at = Behaviours.Count;
@@ -170,8 +171,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>One frame of the player loop.</summary>
-        internal static void Frame(float unscaledDelta)
+        /// <summary>One frame of the player loop; true when it ended by loading a scene.</summary>
+        internal static bool Frame(float unscaledDelta)
         {
             Time.BeginFrame(unscaledDelta);
             ForEachBehaviour(null, true);
@@ -190,13 +191,15 @@ namespace UnityEngine
             ForEachBehaviour("LateUpdate", false);
             GUI.Boxes.Clear();
             ForEachBehaviour("OnGUI", false);
-            EndFrame();
+            return EndFrame();
         }
 
-        internal static void EndFrame()
+        internal static bool EndFrame()
         {
             ProcessDestroys();
-            if (PendingScene != null) LoadPendingScene();
+            if (PendingScene == null) return false;
+            LoadPendingScene();
+            return true;
         }
 
         static void LoadPendingScene()
@@ -226,6 +229,7 @@ namespace UnityEngine
             Behaviours.Clear();
             DestroyQueue.Clear();
             Coroutines.Clear();
+            Physics.Clear();
             PendingScene = null;
             _fixedAccumulator = 0;
         }

@@ -154,9 +154,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        /// <summary>Depth first below the caller; without includeInactive, objects switched off themselves are passed over.</summary>
         static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
         {
-            if (!includeInactive && !go.activeInHierarchy) return;
+            if (!includeInactive && !go.activeSelf) return;
             foreach (var c in go.components) if (c is T t && !c.destroyed) list.Add(t);
             foreach (var child in go.transform.children.ToArray()) Collect(child.gameObject, includeInactive, list);
         }

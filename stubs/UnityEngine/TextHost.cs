@@ -37,18 +37,23 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) => Scenes[name] = build;
         public static void RegisterResource(string path, Object asset) => Resources[path] = asset;
 
-        /// <summary>Builds the scene registered under that name in place of the current one.</summary>
+        /// <summary>Builds the scene registered under that name in place of the current one, and shows its first frame.</summary>
         public static void LoadScene(string name)
         {
             SceneManager.LoadScene(name);
             Lifecycle.EndFrame();
+            Frame();
         }
 
+        /// <summary>One frame; a scene loaded at its end gets its first frame too.</summary>
         public static void Frame()
         {
-            if (Quitting) return;
-            Lifecycle.Frame(1f / FramesPerSecond);
-            InputState.EndFrame();
+            bool loaded = true;
+            while (loaded && !Quitting)
+            {
+                loaded = Lifecycle.Frame(1f / FramesPerSecond);
+                InputState.EndFrame();
+            }
         }
 
         public static void Wait(float seconds)
@@ -173,7 +178,7 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>The enabled camera, every visible text and the GUI boxes of the last frame.</summary>
+        /// <summary>The enabled camera, every visible text (and slider) and the GUI boxes of the last frame.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder("--- экран ---\n");
@@ -185,7 +190,8 @@ namespace UnityEngine
                 foreach (var c in go.components)
                 {
                     string text = c is Text t && t.enabled ? t.text : c is TMP_Text m && m.enabled ? m.text : null;
-                    if (!string.IsNullOrWhiteSpace(text)) sb.Append('[').Append(go.name).Append("] ").Append(text.Replace("\n", " | ")).Append('\n');
+                    if (!string.IsNullOrWhiteSpace(text)) sb.Append(text.Replace("\n", " | ")).Append('\n');
+                    if (c is Slider s && s.enabled) sb.Append($"ползунок «{go.name}»: {s.value.ToString("0.00", CultureInfo.InvariantCulture)}\n");
                 }
             }
             foreach (var box in GUI.Boxes) sb.Append("[GUI] ").Append(box.Replace("\n", " | ")).Append('\n');
