@@ -104,9 +104,10 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>Strictly inside: a point on the surface is not.</summary>
         public bool Contains(Vector3 p)
         {
-            for (int i = 0; i < 3; i++) if (Math.Abs(Vector3.Dot(p - center, Axis(i))) > half[i]) return false;
+            for (int i = 0; i < 3; i++) if (Math.Abs(Vector3.Dot(p - center, Axis(i))) >= half[i] - 1e-4f) return false;
             return true;
         }
 

@@ -66,7 +66,7 @@ namespace Valtanex
         }
 
         /// <summary>
-        /// Состояние игры → контекст ввода. Exploration и Choice — контекст исследования,
+        /// Состояние игры → контекст ввода. Exploration, Digging и Choice — контекст исследования,
         /// Combat — боевой, всё остальное — интерфейс.
         /// </summary>
         public void SetContextForState(GameState state)
@@ -74,6 +74,7 @@ namespace Valtanex
             switch (state)
             {
                 case GameState.Exploration:
+                case GameState.Digging:
                 case GameState.Choice:
                     SetContext(InputContext.Exploration);
                     break;
