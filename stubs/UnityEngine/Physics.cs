@@ -291,7 +291,7 @@ namespace UnityEngine
             _inTrigger.Clear();
         }
 
-        static IEnumerable<Collider> Live()
+        static Collider[] Live()
         {
             Colliders.RemoveAll(c => c.destroyed);
             return Colliders.Where(c => c.Usable).ToArray();
@@ -424,7 +424,7 @@ namespace UnityEngine
         /// <summary>OnTriggerEnter to both sides when a body or a character controller starts overlapping a trigger.</summary>
         static void Triggers()
         {
-            var live = Live().ToArray();
+            var live = Live();
             var movers = live.Where(c => !c.isTrigger && (c is CharacterController || c.attachedRigidbody != null)).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             foreach (var trigger in live.Where(c => c.isTrigger))
