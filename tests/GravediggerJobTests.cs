@@ -36,21 +36,27 @@ namespace Games.Tests
             Assert.Equal(30, PlayerProfile.Instance.CurrentHp);
             Assert.Equal(0, CardPool.Instance.Count);
             Assert.Contains("Кладбище  ·  могил: 6/6", Screen());
+
+            // Печать, вскрытая в прошлой игре, в новой снова закрыта.
+            Play(ToSeal + "\npress E\npress Escape\nclick Выйти в меню\n" + NewGame + "\nhold D 1.375\nwait 0.2");
+            Assert.Contains("E — вскрыть печать за 10 лайков", Screen());
         }
 
         [Fact]
         public void G02_ContinueLoadsWhatTheGameSaved()
         {
-            Play(NewGame + "\n" + ToDoge + "\n" + Dig + "\npress Alpha2\npress Escape\nclick Выйти в меню");
+            Play(NewGame + "\n" + ToSeal + "\npress E\nhold A 0.75\nwait 0.2\n" + Dig + "\npress Alpha2\npress Escape\nclick Выйти в меню");
             Assert.True(File.Exists(SavePath));
 
             StartGravedigger();
             Play("click Продолжить");
             Assert.Equal(GameState.Exploration, State);
-            Assert.Equal(5, Likes);
-            Assert.True(CardPool.Instance.Has("doge"));
-            Assert.Equal(-2.5f, Player.position.x, 1);
+            Assert.Equal(0, Likes);
+            Assert.True(CardPool.Instance.Has("troll"));
+            Assert.Equal(2.5f, Player.position.x, 1);
             Assert.Contains("Кладбище  ·  могил: 5/6", Screen());
+            Play("wait 30.5");
+            Assert.Contains("Кладбище  ·  могил: 6/6", Screen());
         }
 
         [Fact]
@@ -172,6 +178,8 @@ namespace Games.Tests
             Assert.Contains("Собери колоду против: Злой кот", Screen());
             Play("click Пёс Доге");
             Assert.Contains("В колоде: 2 из 6 (минимум 3)", Screen());
+            Play("click В бой");
+            Assert.Contains("нет кнопки «В бой»", Output.ToString());
             Play("click Авто\nclick В бой\nwait 0.5");
             Assert.Equal(GameState.Combat, State);
             Assert.Contains("Атака: 4", Screen());

@@ -194,7 +194,7 @@ namespace Valtanex
             // Нельзя требовать больше карт, чем собрано, — иначе подтвердить
             // бой с пустой коллекцией/колодой невозможно вовсе.
             _requiredMin = Mathf.Clamp(Mathf.Min(deck.Min, Mathf.Max(1, owned)), 1, deck.Max);
-            var need = Mathf.Min(_requiredMin, Mathf.Max(1, deck.Count));
+            var need = _requiredMin;
 
             if (counterText != null)
                 counterText.text = $"В колоде: {deck.Count} из {deck.Max} (минимум {_requiredMin})";

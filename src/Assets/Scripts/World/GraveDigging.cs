@@ -233,9 +233,11 @@ namespace Valtanex
             SetHoverVisible(false);
         }
 
-        public void ResetGrave()
+        public void ResetGrave(bool closeSeal = false)
         {
             IsDug = false;
+            if (closeSeal)
+                _unlocked = false;
             _progress.ResetHard();
             ApplyDugVisual(false);
             ApplySealVisual();

@@ -141,7 +141,7 @@ namespace Valtanex
 			foreach (var kv in _byId)
 			{
 				if (kv.Value != null)
-					kv.Value.ResetGrave();
+					kv.Value.ResetGrave(true);
 			}
 		}
 
@@ -197,7 +197,8 @@ namespace Valtanex
 			_loadedSeals.Clear();
 
 			// Таймеры сбрасываются и заново запускаются для загруженных раскопанных могил.
-			_timers.Clear();
+			if (_loadedDug.Count > 0)
+				_timers.Clear();
 			for (int i = 0; i < _loadedDug.Count; i++)
 			{
 				if (!_byId.TryGetValue(_loadedDug[i], out var grave) || grave == null)
