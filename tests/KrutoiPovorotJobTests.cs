@@ -32,8 +32,8 @@ namespace Games.Tests
             string select = Screen();
             Assert.Contains("12 поворотов | Технический маршрут", select);
             Assert.Contains("Рекорда пока нет", select);
-            Play("click СТАРТ");
-            Assert.Equal(0, Game.currentLevelIndex);
+            Play("click СТАРТ #3");
+            Assert.Equal(2, Game.currentLevelIndex);
             Assert.Equal(RaceState.Countdown, Game.State);
             Play("click ПАУЗА\nwait 3\npress Escape\nclick МЕНЮ\nclick ВЫХОД");
             Assert.True(TextHost.Quitting);
@@ -143,6 +143,10 @@ namespace Games.Tests
             Assert.Equal("wheel_50", Game.wheelSkins[1].name);
             Assert.Equal("pumpkin", Game.pumpkinIcon.name);
             Assert.Contains("\"selectedWheel\": 1", SaveText);
+
+            StartWith(new ProgressData { lifetime = 150 });
+            Play("click РУЛИ\nclick ВЫБРАТЬ #2");
+            Assert.Equal(2, Game.save.selectedWheel);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -134,12 +135,17 @@ namespace UnityEngine
             c.GetComponentsInChildren<Text>().Where(t => t.enabled).Select(t => t.text)
                 .Concat(c.GetComponentsInChildren<TMP_Text>().Where(t => t.enabled).Select(t => t.text));
 
-        /// <summary>Clicks the active, interactable button with that label (its own text or a child's).</summary>
+        /// <summary>Clicks the active, interactable button with that label (its own text or a child's);
+        /// "LABEL #N" clicks the N-th of them, in the order that the screen shows them.</summary>
         public static bool Click(string label)
         {
+            int nth = 1;
+            var numbered = Regex.Match(label, @"^(.*\S)\s+#(\d+)$");
+            if (numbered.Success) { label = numbered.Groups[1].Value; nth = int.Parse(numbered.Groups[2].Value); }
             var button = Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-                .FirstOrDefault(b => b.isActiveAndEnabled && b.IsInteractable()
-                    && Labels(b).Any(t => string.Equals(Normalize(t), Normalize(label), StringComparison.OrdinalIgnoreCase)));
+                .Where(b => b.isActiveAndEnabled && b.IsInteractable()
+                    && Labels(b).Any(t => string.Equals(Normalize(t), Normalize(label), StringComparison.OrdinalIgnoreCase)))
+                .ElementAtOrDefault(nth - 1);
             if (button == null) { Frame(); return false; }
             button.onClick.Invoke();
             Frame();
