@@ -11,7 +11,7 @@ namespace Games.Tests
         const string Level1 = "click ИГРАТЬ\nclick СТАРТ\nwait 3";
         /// <summary>Level 1 to the finish: the car drives itself, the player turns at the five corners.</summary>
         const string Level1ToFinish = Level1 + "\nwait 5.43\nhold D 0.9\nwait 4.85\nhold A 0.9\nwait 4.85\nhold A 0.9\nwait 4.85\nhold D 0.9\nwait 4.85\nhold D 0.9\nwait 8";
-        const string IntoTheBarrier = Level1 + "\nwait 1\nhold D 0.35\nwait 0.6\nhold A 0.35\nwait 3";
+        const string IntoTheBarrier = Level1 + "\nwait 3.2\nhold D 0.45\nwait 4.3";
 
         static RaceGame Game => Object.FindFirstObjectByType<RaceGame>();
         string SaveText => File.ReadAllText(Path.Combine(DataDir, "krutoi_povorot_save.json"));
@@ -123,11 +123,15 @@ namespace Games.Tests
         {
             StartKrutoiPovorot();
             Play(IntoTheBarrier);
+            Assert.Equal("Barrier", Game.car.LastHitName);
             Assert.Contains("ЗАСТРЯЛ?  [R]  ТОЛКНУТЬ НАЗАД", Screen());
             float stuckAt = Game.car.transform.position.z;
             Play("click ЗАСТРЯЛ?  [R]  ТОЛКНУТЬ НАЗАД\nwait 0.3");
             Assert.True(Game.car.transform.position.z < stuckAt - 0.2f);
             Assert.DoesNotContain("ЗАСТРЯЛ?", Screen());
+            Play("wait 2\nhold A 0.5\nwait 1");
+            Assert.True(Game.car.transform.position.z > stuckAt + 1f);
+            Assert.Equal(2f, Game.car.CurrentSpeed, 1);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for Unity: plain physics. Colliders are boxes (a mesh collider is its triangles for rays and
 // its bounds otherwise), bodies move by their velocity each fixed step, rest on what is below them,
-// stop at what is in their way and report collisions and triggers.
+// stop at what is in their way, are pushed back out of what they turn or move into, and report collisions
+// and triggers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -125,8 +126,13 @@ namespace UnityEngine
         }
 
         /// <summary>Separating axis test on the faces of both boxes.</summary>
-        public bool Overlaps(Box b)
+        public bool Overlaps(Box b) => PushOut(b, 0, out _);
+
+        /// <summary>When the boxes overlap: the shortest move of this box, along a face axis, that leaves it <paramref name="gap"/> clear of b.</summary>
+        public bool PushOut(Box b, float gap, out Vector3 push)
         {
+            push = Vector3.zero;
+            float least = float.MaxValue;
             for (int k = 0; k < 6; k++)
             {
                 Vector3 l = k < 3 ? Axis(k) : b.Axis(k - 3);
@@ -136,7 +142,9 @@ namespace UnityEngine
                     ra += Math.Abs(Vector3.Dot(Axis(i), l)) * half[i];
                     rb += Math.Abs(Vector3.Dot(b.Axis(i), l)) * b.half[i];
                 }
-                if (Math.Abs(Vector3.Dot(b.center - center, l)) > ra + rb) return false;
+                float d = Vector3.Dot(b.center - center, l), depth = ra + rb - Math.Abs(d);
+                if (depth < 0) return false;
+                if (depth < least) { least = depth; push = l * ((d > 0 ? -1 : 1) * (depth + gap)); }
             }
             return true;
         }
@@ -329,7 +337,7 @@ namespace UnityEngine
             {
                 if (!Passes(c, layerMask, query)) continue;
                 Box grown = c.WorldBox.Grown(cast);
-                if (grown.Contains(center)) hits.Add(new RaycastHit { collider = c, distance = 0, normal = -dir, point = center });
+                if (c.WorldBox.Overlaps(cast)) hits.Add(new RaycastHit { collider = c, distance = 0, normal = -dir, point = center });
                 else if (grown.Ray(center, dir, maxDistance, out float t, out Vector3 n))
                     hits.Add(new RaycastHit { collider = c, distance = t, normal = n, point = center + dir * t - Vector3.Scale(n, halfExtents) });
             }
@@ -362,11 +370,9 @@ namespace UnityEngine
                 bool upAxis = Math.Abs(cast.Axis(i).y) > 0.7f;
                 if (upAxis != vertical) cast.half[i] = Math.Max(0.001f, cast.half[i] - SideClearance);
             }
-            Transform root = self.attachedRigidbody != null ? self.attachedRigidbody.transform : self.transform;
             float best = length;
-            foreach (var c in Live())
+            foreach (var c in Solids(self))
             {
-                if (c.isTrigger || c == self || c.transform.IsChildOf(root) || Ignored.Contains((self, c))) continue;
                 Box grown = c.WorldBox.Grown(cast);
                 if (grown.Contains(cast.center)) continue;
                 if (grown.Ray(cast.center, dir, best, out float t, out Vector3 n)) { best = t; other = c; normal = n; }
@@ -374,6 +380,13 @@ namespace UnityEngine
             float move = other != null ? Math.Max(0, best - Skin) : length;
             self.transform.position += dir * move;
             return other != null;
+        }
+
+        /// <summary>The solid colliders that stop <paramref name="self"/>: not triggers, not its own, not ignored.</summary>
+        static IEnumerable<Collider> Solids(Collider self)
+        {
+            Transform root = self.attachedRigidbody != null ? self.attachedRigidbody.transform : self.transform;
+            return Live().Where(c => !c.isTrigger && c != self && !c.transform.IsChildOf(root) && !Ignored.Contains((self, c)));
         }
 
         internal static void Step(float dt)
@@ -402,6 +415,17 @@ namespace UnityEngine
                     if (into < 0) body.linearVelocity = v - n2 * into;
                     touching.Add(wall);
                     contacts[wall] = n2;
+                }
+                // Turned or moved into a solid collider: pushed back out, as contacts keep bodies out of them.
+                foreach (var c in Solids(self))
+                {
+                    if (!self.WorldBox.PushOut(c.WorldBox, Skin, out Vector3 push)) continue;
+                    self.transform.position += push;
+                    Vector3 n = push.normalized, v = body.linearVelocity;
+                    float into = Vector3.Dot(v, n);
+                    if (into < 0) body.linearVelocity = v - n * into;
+                    touching.Add(c);
+                    contacts[c] = n;
                 }
                 foreach (var c in touching)
                     if (!body.touching.Contains(c)) Collide(body, self, c, contacts[c], before);
