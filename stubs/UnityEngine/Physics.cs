@@ -399,38 +399,31 @@ namespace UnityEngine
                 var self = body.GetComponents<Collider>().FirstOrDefault(c => c.Usable && !c.isTrigger);
                 if (self == null) { body.transform.position += body.linearVelocity * dt; continue; }
                 Vector3 before = body.linearVelocity;
-                var touching = new HashSet<Collider>();
                 var contacts = new Dictionary<Collider, Vector3>();
+                void Stop(Collider c, Vector3 n)
+                {
+                    float into = Vector3.Dot(body.linearVelocity, n);
+                    if (into < 0) body.linearVelocity -= n * into;
+                    contacts[c] = n;
+                }
                 if (Sweep(self, new Vector3(0, before.y * dt, 0), out var below, out var n1))
                 {
                     body.linearVelocity = new Vector3(body.linearVelocity.x, 0, body.linearVelocity.z);
-                    touching.Add(below);
                     contacts[below] = n1;
                 }
                 Vector3 flat = new Vector3(before.x, 0, before.z) * dt;
-                if (Sweep(self, flat, out var wall, out var n2))
-                {
-                    Vector3 v = body.linearVelocity;
-                    float into = Vector3.Dot(v, n2);
-                    if (into < 0) body.linearVelocity = v - n2 * into;
-                    touching.Add(wall);
-                    contacts[wall] = n2;
-                }
+                if (Sweep(self, flat, out var wall, out var n2)) Stop(wall, n2);
                 // Turned or moved into a solid collider: pushed back out, as contacts keep bodies out of them.
                 foreach (var c in Solids(self))
                 {
                     if (!self.WorldBox.PushOut(c.WorldBox, Skin, out Vector3 push)) continue;
                     self.transform.position += push;
-                    Vector3 n = push.normalized, v = body.linearVelocity;
-                    float into = Vector3.Dot(v, n);
-                    if (into < 0) body.linearVelocity = v - n * into;
-                    touching.Add(c);
-                    contacts[c] = n;
+                    Stop(c, push.normalized);
                 }
-                foreach (var c in touching)
+                foreach (var c in contacts.Keys)
                     if (!body.touching.Contains(c)) Collide(body, self, c, contacts[c], before);
                 body.touching.Clear();
-                body.touching.UnionWith(touching);
+                body.touching.UnionWith(contacts.Keys);
             }
             Triggers();
         }
