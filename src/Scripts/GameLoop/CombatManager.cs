@@ -37,7 +37,7 @@ namespace Valtanex
         public int healCost = 10;             // цена лечения за лайки
         public string fillerMemId = "kamen";
 
-        [Header("Пост-MVP")]
+        [Header("Колода и награды")]
         [Tooltip("Открывать сбор колоды перед боем.")]
         public bool openDeckBeforeCombat = true;
         [Tooltip("Шанс найти карту после победы (0–1).")]

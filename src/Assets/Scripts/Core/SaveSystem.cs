@@ -20,7 +20,7 @@ namespace Valtanex
         public Transform playerRoot;
         public GraveManager graveManager;
 
-        [Header("Пост-MVP")]
+        [Header("Колода, зоны, склеп, время суток")]
         public DeckManager deckManager;
         public ZoneManager zoneManager;
         public GraveStyleManager graveStyles;
@@ -132,7 +132,6 @@ namespace Valtanex
                 dugGraveIds = graveManager != null ? new List<string>(graveManager.GetDugIds()) : new List<string>(),
                 openedSealIds = graveManager != null ? graveManager.GetOpenedSealIds() : new List<string>(),
 
-                // пост-MVP
                 deckIds = deckManager != null ? deckManager.ToSaveList() : new List<string>(),
                 unlockedZones = zoneManager != null ? zoneManager.ToSaveList() : new List<string>(),
                 graveStyle = graveStyles != null ? graveStyles.CurrentIndex : 0,
@@ -274,31 +273,31 @@ namespace Valtanex
                 cardPool.LoadFrom(data.cards, database);
             }
 
-            // пост-MVP: колода
+            // Колода
             if (deckManager != null)
             {
                 deckManager.LoadFrom(data.deckIds);
             }
 
-            // пост-MVP: вычищаем отсутствующие карты из колоды
+            // Вычищаем отсутствующие карты из колоды
             if (deckManager != null && cardPool != null)
             {
                 deckManager.RemoveMissing(cardPool);
             }
 
-            // пост-MVP: экстерьер могилы
+            // Экстерьер могилы
             if (graveStyles != null)
             {
                 graveStyles.ApplyLoaded(data.graveStyle, data.graveStyleIds);
             }
 
-            // пост-MVP: время суток
+            // Время суток
             if (dayNight != null)
             {
                 dayNight.SetTime(data.timeOfDay);
             }
 
-            // пост-MVP: разблокированные зоны
+            // Разблокированные зоны
             if (zoneManager != null)
             {
                 zoneManager.ApplyLoaded(data.unlockedZones, data.zone);

@@ -20,13 +20,13 @@ namespace Valtanex
 
         [Header("Статы карты")]
         public int baseDamage = 5;
-        [Tooltip("В MVP отображается на карточке, в бою не используется.")]
+        [Tooltip("Отображается на карточке, в бою не используется.")]
         public int baseHp = 25;
 
         [Header("Визуал")]
         public Sprite portrait;
 
-        [Header("Бой (пост-MVP)")]
+        [Header("Бой")]
         [Tooltip("Как враг ведёт себя в бою: ровный урон, тяжёлые удары или босс.")]
         public EnemyPattern pattern;
         [Tooltip("HP врага в бою (если мем агрессивный или босс).")]

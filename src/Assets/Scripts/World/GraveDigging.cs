@@ -16,7 +16,7 @@ namespace Valtanex
         [Tooltip("Коллайдер, по которому работает луч. Отключается у раскопанной могилы.")]
         public Collider solidCollider;
 
-        [Header("Печать (пост-MVP)")]
+        [Header("Печать")]
         [Tooltip("Могилу нужно сначала вскрыть за лайки.")]
         public bool requiresUnlock;
         [Tooltip("Камень-заглушка, который исчезает после вскрытия.")]

@@ -159,7 +159,7 @@ namespace Valtanex
 			ApplyLoadedDug();
 		}
 
-		// Печати — пост-MVP. Хранятся рядом, чтобы не ломать формат.
+		// Печати хранятся рядом, чтобы не ломать формат.
 		public void ApplyOpenedSeals(IEnumerable<string> sealIds)
 		{
 			if (sealIds == null)
