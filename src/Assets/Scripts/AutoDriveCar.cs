@@ -12,7 +12,6 @@ public class AutoDriveCar : MonoBehaviour
 
     [Header("Configurable keys")]
     public string leftKey = "A";
-    [Header("Configurable keys")]
     public string rightKey = "D";
     public bool useDefaultArrowAliases = true;
 

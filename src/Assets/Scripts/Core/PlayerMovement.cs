@@ -177,10 +177,6 @@ namespace Valtanex
             {
                 speed *= sprintMultiplier;
             }
-            else if (!IsSprinting)
-            {
-                IsSprinting = false;
-            }
 
             Vector3 velocity = planar * speed;
             velocity.y = _verticalVelocity;
