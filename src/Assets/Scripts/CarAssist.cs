@@ -32,7 +32,7 @@ namespace KrutoiPovorot
             if(attempt!=game.Attempt){attempt=game.Attempt;stillTime=0;cooldownUntil=0;OfferVisible=false;car.CancelRecovery();foreach(var fx in pushParticles)if(fx)fx.Stop(false,ParticleSystemStopBehavior.StopEmittingAndClear);}
             Vector3 moved=transform.position-samplePosition;moved.y=0;samplePosition=transform.position;
             if(game.State!=RaceState.Racing){stillTime=0;OfferVisible=false;return;}
-            float dir=car.RecoveryActive?-1:1;angle=Mathf.Repeat(angle+dir*spinDirection*game.raceSpeed/Mathf.Max(.01f,wheelRadius)*57.2957795f*Time.deltaTime,360);
+            float dir=car.RecoveryActive?-1:1;angle=Mathf.Repeat(angle+dir*spinDirection*game.raceSpeed/Mathf.Max(.01f,wheelRadius)*Mathf.Rad2Deg*Time.deltaTime,360);
             for(int i=0;i<wheels.Length;i++)if(wheels[i])wheels[i].localRotation=wheelBase[i]*Quaternion.AngleAxis(angle,spinAxis.sqrMagnitude>.001f?spinAxis.normalized:Vector3.right);
             if(car.RecoveryActive||!car.IsGrounded||Time.time<cooldownUntil){stillTime=0;OfferVisible=false;return;}
             float frameSpeed=moved.magnitude/Mathf.Max(.0001f,Time.deltaTime);

@@ -12,8 +12,8 @@ namespace Valtanex
         public static DeckManager Instance { get; private set; }
 
         [Header("Правила")]
-        public int minSize = 3;
-        public int maxSize = 6;
+        public int minSize = CardProgression.MinDeckSize;
+        public int maxSize = CardProgression.MaxDeckSize;
 
         readonly List<string> _selected = new List<string>();
 

@@ -47,7 +47,7 @@ namespace Valtanex
         private readonly List<CardView> _views = new List<CardView>();
         private Action _onConfirm;
         private Action _onCancel;
- private int _requiredMin = 3;
+        private int _requiredMin = CardProgression.MinDeckSize;
 
         private void Awake()
         {
@@ -194,23 +194,22 @@ namespace Valtanex
             // Нельзя требовать больше карт, чем собрано, — иначе подтвердить
             // бой с пустой коллекцией/колодой невозможно вовсе.
             _requiredMin = Mathf.Clamp(Mathf.Min(deck.Min, Mathf.Max(1, owned)), 1, deck.Max);
-            var need = _requiredMin;
 
             if (counterText != null)
                 counterText.text = $"В колоде: {deck.Count} из {deck.Max} (минимум {_requiredMin})";
 
-            var canFight = deck.Count > 0 && deck.Count >= need && deck.Count <= deck.Max;
+            var canFight = deck.Count > 0 && deck.Count >= _requiredMin && deck.Count <= deck.Max;
 
             // Кнопка «В бой» видимо неактивна, пока не набрана минимальная колода.
             if (fightButton != null) fightButton.interactable = canFight;
             if (fightLabel != null)
                 fightLabel.text = canFight
                     ? "В бой"
-                    : $"Нужно минимум {need} карт — тапни по карте";
+                    : $"Нужно минимум {_requiredMin} карт — тапни по карте";
 
             Debug.Log(
                 $"[DeckScreen] count={deck.Count} owned={owned} min={_requiredMin} " +
-                $"need={need} max={deck.Max} ready={canFight}");
+                $"max={deck.Max} ready={canFight}");
 
             for (int i = 0; i < _views.Count; i++)
                 if (_views[i] != null) _views[i].SetClickable(true);

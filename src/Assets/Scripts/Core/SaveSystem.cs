@@ -125,7 +125,7 @@ namespace Valtanex
         {
             SaveData data = new SaveData
             {
-                saveVersion = 2,
+                saveVersion = SaveData.CurrentVersion,
                 likes = economy != null ? economy.CurrentLikes : 25,
                 playerHp = profile != null ? profile.CurrentHp : 30,
                 cards = cardPool != null ? cardPool.ToSaveList() : new List<CardSaveData>(),

@@ -93,7 +93,7 @@ namespace Valtanex
                 _motes[i] = go.transform;
                 _renderers[i] = sr;
                 _origins[i] = origin;
-                _phases[i] = (float)(rng.NextDouble() * 6.28);
+                _phases[i] = (float)(rng.NextDouble() * System.Math.PI * 2);
             }
         }
 
