@@ -21,8 +21,8 @@ namespace Valtanex
         [Header("Время")]
         [Tooltip("Сколько секунд длится полный цикл суток.")]
         public float dayLengthSeconds = 300f;
-        [Range(0f, 1f)] public float timeOfDay = 0.25f; // 0 — полночь, 0.25 — рассвет, 0.5 — полдень, 0.75 — закат
         [Tooltip("0 — полночь, 0.25 — рассвет, 0.5 — полдень, 0.75 — закат.")]
+        [Range(0f, 1f)] public float timeOfDay = 0.25f;
         public bool paused;
 
         [Header("Свет")]

@@ -236,7 +236,7 @@ namespace Valtanex
                 if (!data.IsSupportedVersion)
                 {
                     Debug.LogWarning(
-                        $"[SaveSystem] Версия сохранения {data.saveVersion} не поддерживается ({2}).");
+                        $"[SaveSystem] Версия сохранения {data.saveVersion} не поддерживается ({SaveData.CurrentVersion}).");
                     return null;
                 }
 

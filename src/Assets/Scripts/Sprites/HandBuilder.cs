@@ -5,7 +5,7 @@ namespace Valtanex
 {
     /// <summary>
     /// Чистая сборка стартовой руки из пула мемов.
-    /// Перемешивает полотно и берёт 3–5 карт; если коллекция пуста — подставляет
+    /// Перемешивает пул и берёт 3–5 карт; если коллекция пуста — подставляет
     /// страховочный мем, чтобы игрок не остался без руки.
     /// </summary>
     public static class HandBuilder
@@ -13,7 +13,7 @@ namespace Valtanex
         public const int MinHand = 3;
         public const int MaxHand = 5;
 
-        /// <param name="pool">Карты из полотна (все из базы).</param>
+        /// <param name="pool">Карты из пула (все из базы).</param>
         /// <param name="filler">Страховка, если пул пуст (можно null — тогда рука будет короче 3).</param>
         /// <param name="rng">Генератор случайных чисел (можно подставить детерминированный в тестах).</param>
         public static List<PlayerCard> Build(IReadOnlyList<PlayerCard> pool, PlayerCard filler, Random rng)

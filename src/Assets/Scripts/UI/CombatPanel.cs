@@ -192,7 +192,7 @@ namespace Valtanex
                 view.Setup(hand[i], i, HandleCardClicked);
 
                 // Рука не хлопает вся разом — карты появляются по очереди.
-                if (i < needed) view.PlayPopIn(i * 0.045f);
+                view.PlayPopIn(i * 0.045f);
             }
         }
 

@@ -81,9 +81,9 @@ namespace Valtanex
         public bool TryUnlock(int index)
         {
             if (index < 0 || index >= zones.Count) return false;
-            var st = zones[index];
-            if (st == null) return false;
-            var d = st.data;
+            var z = zones[index];
+            if (z == null) return false;
+            var d = z.data;
             if (d == null) return false;
             if (IsUnlocked(d.zoneId)) return true;
             if (economy == null) return false;
