@@ -154,7 +154,7 @@ namespace Valtanex
             _mem = mem;
             _chosen = -1;
 
-            // 1) собрать колоду: карта врага + боевые карты пула + затычка до minHandSize
+            // 1) собрать колоду: карта врага + боевые карты пула + затычка до HandBuilder.MinHand
             PlayerCard filler = MakeFiller();
             List<PlayerCard> pool = cardPool.GetBattleCards(deckManager);
             List<PlayerCard> initial = HandBuilder.Build(pool, filler, _rng);
@@ -190,7 +190,7 @@ namespace Valtanex
             if (GameStateMachine.Instance != null)
                 GameStateMachine.Instance.ChangeState(GameState.Combat);
             if (AudioManager.Instance != null)
-                AudioManager.Instance.PlayMusic(mem != null && mem.isBoss ? "combat" : "combat", 1f);
+                AudioManager.Instance.PlayMusic("combat", 1f);
 
             StartCoroutine(BattleLoop());
         }

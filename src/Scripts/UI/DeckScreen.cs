@@ -75,7 +75,7 @@ namespace Valtanex
         {
             IsOpen = true;
             _onConfirm = onConfirm;
- _onCancel = onCancel;
+            _onCancel = onCancel;
             if (root != null) root.SetActive(true);
             if (GameStateMachine.Instance != null) GameStateMachine.Instance.ChangeState(GameState.Combat);
 
@@ -98,7 +98,7 @@ namespace Valtanex
         {
             IsOpen = false;
             _onConfirm = null;
- _onCancel = null;
+            _onCancel = null;
             for (int i = 0; i < _views.Count; i++)
                 if (_views[i] != null) Destroy(_views[i].gameObject);
             _views.Clear();
@@ -144,8 +144,7 @@ namespace Valtanex
                 if (view == null) continue;
 
                 var card = cards[i];
-                int captured = i;
-                view.Setup(card, i, _ => ToggleAt(cards[captured]));
+                view.Setup(card, i, _ => ToggleAt(card));
                 view.PlayPopIn(i * 0.03f);
 
                 var selected = DeckManager.Instance != null && DeckManager.Instance.IsSelected(card.memId);

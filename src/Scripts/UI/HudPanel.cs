@@ -188,7 +188,7 @@ namespace Valtanex
         private void HandleLikesChanged(int newAmount, int delta)
         {
             RefreshLikes(newAmount);
-            if (delta != 0f) _likesPunch = 1f;
+            if (delta != 0) _likesPunch = 1f;
         }
 
         public void RefreshLikes(int amount)

@@ -116,10 +116,7 @@ namespace Valtanex
             {
                 button.onClick.RemoveAllListeners();
                 if (onClick != null)
-                {
-                    int captured = index;
-                    button.onClick.AddListener(() => onClick(captured));
-                }
+                    button.onClick.AddListener(() => onClick(index));
             }
         }
 
@@ -151,7 +148,7 @@ namespace Valtanex
         /// <summary>Уровень карты: три точки, закрашенные ◆ по уровню. Без текста «ур.2».</summary>
         public static string LevelPips(int level)
         {
-            int max = 3;
+            int max = CardProgression.MaxLevel;
             var sb = new System.Text.StringBuilder(max * 2);
             for (int i = 0; i < max; i++)
             {
