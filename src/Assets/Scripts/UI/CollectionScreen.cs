@@ -219,7 +219,7 @@ namespace Valtanex
                 }
 
                 int toNext = CardProgression.CopiesToNextLevel(_selected);
-                string progress = _selected.level >= CardProgression.MaxLevel
+                string progress = !CardProgression.CanUpgrade(_selected)
                     ? "максимальный уровень"
                     : $"до следующего уровня ещё {toNext} коп.";
 

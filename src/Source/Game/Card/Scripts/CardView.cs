@@ -102,7 +102,7 @@ namespace Valtanex
             if (levelText != null)
             {
                 levelText.text = LevelPips(card.level);
-                levelText.color = card.level >= CardProgression.MaxLevel ? UiColors.Legendary : new Color(0.55f, 0.52f, 0.45f, 1f);
+                levelText.color = !CardProgression.CanUpgrade(card) ? UiColors.Legendary : new Color(0.55f, 0.52f, 0.45f, 1f);
             }
             if (typeText != null) { typeText.text = TypeName(card.type); typeText.color = TypeColor(card.type); }
             if (typeIcon != null)
