@@ -68,6 +68,10 @@ namespace Games.Tests
             StartKrutoiPovorot();
             Play("scroll 1");
             Assert.Contains("[GUI] CAM 02 / 03", Screen());
+            var switcher = Object.FindFirstObjectByType<RoadCameraSwitcher>();
+            switcher.enabled = false;
+            switcher.enabled = true;
+            Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(switcher.cameras, c => c.enabled));
             Play(Level1 + "\nwait 5.43\nhold D 0.9\nwait 2");
             Assert.Equal(1, Game.CameraIndex);
             Play("scroll 1");

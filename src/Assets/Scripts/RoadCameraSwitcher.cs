@@ -71,6 +71,11 @@ public class RoadCameraSwitcher : MonoBehaviour
             if (cameras[i]) cameras[i].enabled = (i == currentIndex);
     }
 
+    private void OnEnable()
+    {
+        if (allCameras != null) Start();
+    }
+
     private void OnDisable()
     {
         if (allCameras != null)
