@@ -101,6 +101,13 @@ namespace Games.Tests
             Assert.NotEqual(1.6f, camera.localPosition.y, 3);
             Play("up W\nmouse 10 0");
             Assert.Equal(20f, Player.eulerAngles.y, 0);
+            var movement = Player.GetComponent<PlayerMovement>();
+            movement.pitchOffset = 10f;
+            Play("wait 0.1");
+            Assert.Equal(10f, camera.localEulerAngles.x, 1);
+            movement.pitchOffset = 0f;
+            Play("wait 0.1");
+            Assert.Equal(0f, camera.localEulerAngles.x, 1);
             Play("wait 2");
             Assert.NotEqual(clock, HudClock());
             Assert.True(Camera.main.fieldOfView < 70f);
@@ -180,7 +187,9 @@ namespace Games.Tests
             Assert.Contains("В колоде: 2 из 6 (минимум 3)", Screen());
             Play("click В бой");
             Assert.Contains("нет кнопки «В бой»", Output.ToString());
-            Play("click Авто\nclick В бой\nwait 0.5");
+            Play("click Авто\nclick В бой\nwait 0.1");
+            Assert.All(Object.FindObjectsByType<CardView>(FindObjectsSortMode.None), v => Assert.InRange(v.transform.localScale.x, 0.8f, 1.05f));
+            Play("wait 0.4");
             Assert.Equal(GameState.Combat, State);
             Assert.Contains("Атака: 4", Screen());
 
@@ -260,6 +269,9 @@ namespace Games.Tests
             Assert.NotEqual(bob, GameSettings.BobEnabled);
             Play("click Продолжить");
             Assert.Equal(1f, Time.timeScale);
+            AudioManager.Instance.PlayMusic("combat", 0f);
+            Play("wait 0.1");
+            Assert.Equal(("combat", 0.2f), (AudioManager.Instance.musicSource.clip.name, AudioManager.Instance.musicSource.volume));
             Play("press Escape\nclick Выйти в меню");
             Assert.Equal(GameState.MainMenu, State);
             Assert.True(File.Exists(SavePath));

@@ -254,6 +254,11 @@ namespace Games.Tests
             Play("wait 5");
             Assert.False(open.IsDug);
             Assert.Empty(manager.GetDugIds());
+
+            // With no respawn a dug grave is still saved.
+            manager.respawnDelay = 0f;
+            manager.ApplyLoadedDugState(new[] { "A" });
+            Assert.Equal(new[] { "A" }, manager.GetDugIds());
         }
     }
 }

@@ -101,7 +101,7 @@ namespace Valtanex
             if (musicSource.clip == s.clip && musicSource.isPlaying) return;
 
             if (_crossfade != null) StopCoroutine(_crossfade);
-            _crossfade = StartCoroutine(Crossfade(s));
+            _crossfade = StartCoroutine(Crossfade(s, fadeSeconds));
         }
 
         public void PlaySFX(string key) { PlaySFX(key, 1f); }
@@ -142,14 +142,13 @@ namespace Valtanex
             return null;
         }
 
-        System.Collections.IEnumerator Crossfade(SoundClip entry)
+        System.Collections.IEnumerator Crossfade(SoundClip entry, float fadeTime)
         {
             float startVolume = musicSource.volume;
             float targetVolume = Mathf.Clamp01(musicVolume * entry.volume);
 
             if (musicSource.isPlaying)
             {
-                const float fadeTime = 0.8f;
                 float t = 0f;
                 while (t < fadeTime)
                 {
@@ -165,12 +164,11 @@ namespace Valtanex
             musicSource.volume = 0f;
             musicSource.Play();
 
-            const float inTime = 0.8f;
             float tIn = 0f;
-            while (tIn < inTime)
+            while (tIn < fadeTime)
             {
                 tIn += Time.unscaledDeltaTime;
-                musicSource.volume = Mathf.Lerp(0f, targetVolume, tIn / inTime);
+                musicSource.volume = Mathf.Lerp(0f, targetVolume, tIn / fadeTime);
                 yield return null;
             }
             musicSource.volume = targetVolume;

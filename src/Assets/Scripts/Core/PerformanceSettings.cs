@@ -43,16 +43,16 @@ namespace Valtanex
 
         private void Apply()
         {
+            if (qualityLevel >= 0 && qualityLevel < QualitySettings.names.Length)
+            {
+                QualitySettings.SetQualityLevel(qualityLevel, true);
+            }
+
             Application.targetFrameRate = targetFrameRate;
             QualitySettings.vSyncCount = vSync ? 1 : 0;
 
             QualitySettings.shadowDistance = shadowDistance;
             QualitySettings.shadowCascades = Mathf.Max(0, shadowCascades);
-
-            if (qualityLevel >= 0 && qualityLevel < QualitySettings.names.Length)
-            {
-                QualitySettings.SetQualityLevel(qualityLevel, true);
-            }
 
             // Физика 30 Гц
             Time.fixedDeltaTime = 1f / 30f;

@@ -35,6 +35,7 @@ namespace Valtanex
 
         private CharacterController _controller;
         private float _pitch;
+        private float _appliedPitchOffset;
         private float _verticalVelocity;
         private bool _ready;
 
@@ -135,10 +136,11 @@ namespace Valtanex
             }
 
             // Объекты взаимодействия смещают «смотрю прямо», но не мешают управлению мышью
-            if (!reading && Mathf.Abs(pitchOffset) < 0.01f)
+            if (!reading && Mathf.Abs(pitchOffset - _appliedPitchOffset) < 0.01f)
             {
                 return;
             }
+            _appliedPitchOffset = pitchOffset;
 
             float effectivePitch = Mathf.Clamp(_pitch + pitchOffset, verticalLookMin, verticalLookMax);
             cameraRoot.localRotation = Quaternion.Euler(effectivePitch, 0f, 0f);

@@ -11,7 +11,7 @@ namespace Valtanex
     {
         [Header("Идентификация")]
         [Tooltip("Уникальный стабильный id. Используется в сохранении — не менять после релиза.")]
-        public string memId = "mem_id";
+        public string memId = "";
         public string memName = "Имя мема";
 
         [Header("Классификация")]

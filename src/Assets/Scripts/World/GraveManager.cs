@@ -27,7 +27,7 @@ namespace Valtanex
 
 		public static event Action<GraveDigging> OnGraveDugEvent;
 
-		public int DugCount => _timers.Count;
+		public int DugCount => GetDugIds().Count;
 
 		void Awake()
 		{
@@ -129,9 +129,12 @@ namespace Valtanex
 
 		public IReadOnlyList<string> GetDugIds()
 		{
-			var ids = new List<string>(_timers.Count);
-			for (int i = 0; i < _timers.Count; i++)
-				ids.Add(_timers[i].graveId);
+			var ids = new List<string>();
+			foreach (var kv in _byId)
+			{
+				if (kv.Value != null && kv.Value.IsDug)
+					ids.Add(kv.Key);
+			}
 			return ids;
 		}
 

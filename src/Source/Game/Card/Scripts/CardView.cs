@@ -30,6 +30,7 @@ namespace Valtanex
         private RectTransform _rect;
         private int _index = -1;
         private Vector3 _targetScale = Vector3.one;
+        private Vector3 _springScale = Vector3.one; // масштаб пружинки без pop-in
         private float _popDelay;
         private float _popTime = -1f; // -1 = не проигрывается
         private const float PopDuration = 0.2f;
@@ -44,7 +45,7 @@ namespace Valtanex
             if (_rect == null) return;
             // пружинка hover/press
             if (_popTime < 0f && (transform.localScale - _targetScale).sqrMagnitude < 0.00001f) return;
-            Vector3 cur = Vector3.Lerp(_rect.localScale, _targetScale, animationSpeed * Time.unscaledDeltaTime);
+            Vector3 cur = _springScale = Vector3.Lerp(_springScale, _targetScale, animationSpeed * Time.unscaledDeltaTime);
             // pop-in поверх (с задержкой, лёгкий перелёт)
             if (_popTime >= 0f)
             {
